@@ -1,5 +1,6 @@
 using MelonLoader;
-using UI.Phone.Mods;
+
+[assembly: MelonInfo(typeof(ModManager.Core), "Mod Settings", "1.0.0", "EldeLio")]
 
 namespace ModManager
 {

@@ -255,6 +255,8 @@ public sealed class ModsApp : PhoneApp
                 Button(bar, "Turn off", OffCol, 150f, 0f, () => Ask($"<size=26><b>Turn off {m.Name}?</b></size>\n\nIt keeps running until you quit, then it won't load next time you start the game. You can turn it back on here." + (m.IsLibrary ? "\n\n<color=#ffb27a>Other mods need this one to work. They'll stop working too.</color>" : ""),
                     () => { _message = Prefs.SetOffNextLaunch(m, true); ShowMod(m); }));
         }
+        // The new rows show their values now, not at the next once-a-second refresh.
+        Refresh();
     }
 
     void Ask(string text, Action yes)
