@@ -95,5 +95,6 @@ public class SettingsTests : GameTest
         OpenSample(newInputOnly: true);
         Assert.Contains("Greeting  [Hey 2]", Run("click Hello", "type Hey 2", "key Return", "screen"));
         Assert.Contains("Hotkey  [F9]", Run("click F5", "key F9", "screen"));
+        Assert.Contains("Hotkey  [LeftControl]", Run("click F9", "key LeftControl", "screen"));
     }
 }

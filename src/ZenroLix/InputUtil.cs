@@ -104,8 +104,9 @@ namespace ZenroLix
                 if (kb == null) return null;
                 string n = key.ToString();
                 // Legacy and Input System names differ, e.g. Alpha1 becomes Digit1, Keypad5
-                // becomes Numpad5, Return becomes Enter.
+                // becomes Numpad5, Return becomes Enter, LeftControl becomes LeftCtrl.
                 if (n.StartsWith("Alpha")) n = "Digit" + n.Substring(5);
+                else if (n.EndsWith("Control")) n = n.Replace("Control", "Ctrl");
                 else if (n == "Return") n = "Enter";
                 else if (n == "KeypadEnter") n = "NumpadEnter";
                 else if (n.StartsWith("Keypad")) n = "Numpad" + n.Substring(6);
