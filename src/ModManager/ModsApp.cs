@@ -191,7 +191,6 @@ public sealed class ModsApp : PhoneApp
         // Every listed mod gets a row, loaded or not; one that isn't loaded only offers to be turned on.
         foreach (var m in _mods)
         {
-            var mod = m;
             var settingCount = m.SettingCount;
             // An unloaded entry whose author is "settings" is shown as a settings group instead of
             // a byline.
@@ -204,9 +203,9 @@ public sealed class ModsApp : PhoneApp
             var row = Row(64f);
             Label(row, $"<b>{m.Name}</b>{ver}{by}\n<size=13>{sub}</size>", right: 132f);
             if (m.NotLoaded)
-                Button(row, "Turn on", OnCol, 112f, 0f, () => { _message = Prefs.SetOffNextLaunch(mod, false); ShowHome(); });
+                Button(row, "Turn on", OnCol, 112f, 0f, () => { _message = Prefs.SetOffNextLaunch(m, false); ShowHome(); });
             else
-                Button(row, m.Melon == null && settingCount > 0 ? "Settings" : settingCount > 0 ? "Settings" : "Open", settingCount > 0 ? Brown : Grey, 112f, 0f, () => ShowMod(mod));
+                Button(row, m.Melon == null && settingCount > 0 ? "Settings" : settingCount > 0 ? "Settings" : "Open", settingCount > 0 ? Brown : Grey, 112f, 0f, () => ShowMod(m));
         }
 
         if (_mods.Count == 0) Label(Row(60f), "No mods found.", right: 10f);
@@ -311,9 +310,7 @@ public sealed class ModsApp : PhoneApp
 
             case Prefs.Kind.Key:
                 // Clicking the pill waits for the next key press and binds it.
-                var kn = Button(row, "", Brown, 170f, 0f, null);
-                var key = kn.img;
-                var keysLabel = kn.label;
+                var (key, keysLabel) = Button(row, "", Brown, 170f, 0f, null);
                 keysLabel.fontSize = 15;
                 SetClick(key.gameObject, () => StartEdit(e, key: true, keysLabel, key));
                 // While this setting is being edited, the refresher leaves the label alone.
@@ -324,9 +321,7 @@ public sealed class ModsApp : PhoneApp
             case Prefs.Kind.Whole:
             case Prefs.Kind.Number:
                 Button(row, "+", Brown, 40f, 0f, () => { Commit(); Prefs.Step(e, +1); Refresh(); });
-                var numKn = Button(row, "", Box, 98f, 44f, null);
-                var num = numKn.img;
-                var numLabel = numKn.label;
+                var (num, numLabel) = Button(row, "", Box, 98f, 44f, null);
                 SetClick(num.gameObject, () => StartEdit(e, false, numLabel, num));
                 Button(row, "-", Brown, 40f, 146f, () => { Commit(); Prefs.Step(e, -1); Refresh(); });
                 numLabel.fontSize = 16;
@@ -334,9 +329,7 @@ public sealed class ModsApp : PhoneApp
                 break;
 
             case Prefs.Kind.Text:
-                var strKn = Button(row, "", Box, 170f, 0f, null);
-                var str = strKn.img;
-                var strLabel = strKn.label;
+                var (str, strLabel) = Button(row, "", Box, 170f, 0f, null);
                 strLabel.fontSize = 15;
                 SetClick(str.gameObject, () => StartEdit(e, false, strLabel, str));
                 _refreshers.Add(() => { if (_edit != e) strLabel.text = Clip(Prefs.Show(e), 18); });
@@ -609,7 +602,7 @@ public sealed class ModsApp : PhoneApp
     // A 128px sprite drawn in code: a rounded square with three sliders, each with a knob.
     static Sprite MakeIcon()
     {
-        const int S = 128; const float C = 64f;
+        const int S = 128;
         var px = new Color32[S * S];
         var base_ = new Color(0.36f, 0.22f, 0.11f);
         var groove = new Color(0.16f, 0.1f, 0.05f);
