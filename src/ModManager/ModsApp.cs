@@ -293,45 +293,45 @@ public sealed class ModsApp : PhoneApp
             case Prefs.Kind.Bool:
                 // An open edit elsewhere is kept before the toggle. Refresh then redraws every
                 // row, not just this one.
-                var t = Button(row, "", Grey, right, 0f, () => { Commit(); Prefs.Toggle(e); Refresh(); });
+                var toggle = Button(row, "", Grey, right, 0f, () => { Commit(); Prefs.Toggle(e); Refresh(); });
                 _refreshers.Add(() =>
                 {
                     var on = (bool)e.BoxedValue;
-                    t.label.text = on ? "ON" : "OFF";
-                    t.img.color = on ? OnCol : OffCol;
+                    toggle.label.text = on ? "ON" : "OFF";
+                    toggle.img.color = on ? OnCol : OffCol;
                 });
                 break;
 
             case Prefs.Kind.Choice:
-                var ch = Button(row, "", ChoiceCol, right, 0f, () => { Commit(); Prefs.Cycle(e, 1); Refresh(); });
-                ch.label.fontSize = 15;
-                _refreshers.Add(() => { ch.label.text = Prefs.Show(e); });
+                var choice = Button(row, "", ChoiceCol, right, 0f, () => { Commit(); Prefs.Cycle(e, 1); Refresh(); });
+                choice.label.fontSize = 15;
+                _refreshers.Add(() => { choice.label.text = Prefs.Show(e); });
                 break;
 
             case Prefs.Kind.Key:
                 // Clicking the pill waits for the next key press and binds it.
-                var (key, keysLabel) = Button(row, "", Brown, 170f, 0f, null);
-                keysLabel.fontSize = 15;
-                SetClick(key.gameObject, () => StartEdit(e, key: true, keysLabel, key));
+                var (keyImg, keyLabel) = Button(row, "", Brown, 170f, 0f, null);
+                keyLabel.fontSize = 15;
+                SetClick(keyImg.gameObject, () => StartEdit(e, key: true, keyLabel, keyImg));
                 // While this setting is being edited, the refresher leaves the label alone.
                 // Otherwise the once-a-second refresh would overwrite what is being typed.
-                _refreshers.Add(() => { if (_edit != e) keysLabel.text = Prefs.Show(e); });
+                _refreshers.Add(() => { if (_edit != e) keyLabel.text = Prefs.Show(e); });
                 break;
 
             case Prefs.Kind.Whole:
             case Prefs.Kind.Number:
                 Button(row, "+", Brown, 40f, 0f, () => { Commit(); Prefs.Step(e, +1); Refresh(); });
-                var (num, numLabel) = Button(row, "", Box, 98f, 44f, null);
-                SetClick(num.gameObject, () => StartEdit(e, false, numLabel, num));
+                var (numImg, numLabel) = Button(row, "", Box, 98f, 44f, null);
+                SetClick(numImg.gameObject, () => StartEdit(e, false, numLabel, numImg));
                 Button(row, "-", Brown, 40f, 146f, () => { Commit(); Prefs.Step(e, -1); Refresh(); });
                 numLabel.fontSize = 16;
                 _refreshers.Add(() => { if (_edit != e) numLabel.text = Prefs.Show(e); });
                 break;
 
             case Prefs.Kind.Text:
-                var (str, strLabel) = Button(row, "", Box, 170f, 0f, null);
+                var (strImg, strLabel) = Button(row, "", Box, 170f, 0f, null);
                 strLabel.fontSize = 15;
-                SetClick(str.gameObject, () => StartEdit(e, false, strLabel, str));
+                SetClick(strImg.gameObject, () => StartEdit(e, false, strLabel, strImg));
                 _refreshers.Add(() => { if (_edit != e) strLabel.text = Clip(Prefs.Show(e), 18); });
                 break;
 
@@ -476,21 +476,21 @@ public sealed class ModsApp : PhoneApp
 
     public static void Tick()
     {
-        var p = _instance;
-        if (p == null || p._list == null) return;
+        var app = _instance;
+        if (app == null || app._list == null) return;
         bool open = false;
-        try { open = p.IsOpen(); } catch { }
+        try { open = app.IsOpen(); } catch { }
         if (!open)
         {
             // The app was closed: drop any edit in progress.
-            if (p._edit != null) p.EndEdit(keep: false);
+            if (app._edit != null) app.EndEdit(keep: false);
             return;
         }
         // If reading input throws, the edit is dropped so input doesn't stay suppressed.
-        try { p.UpdateEdit(); } catch (Exception ex) { Core.Log.Warning($"Mods app typing: {ex.Message}"); p.EndEdit(keep: false); }
+        try { app.UpdateEdit(); } catch (Exception ex) { Core.Log.Warning($"Mods app typing: {ex.Message}"); app.EndEdit(keep: false); }
         // All rows redraw once per second of unscaled time, so values changed elsewhere show up.
         // The timer is static and shared.
-        if (Time.unscaledTime >= _nextRefresh) { _nextRefresh = Time.unscaledTime + 1f; p.Refresh(); }
+        if (Time.unscaledTime >= _nextRefresh) { _nextRefresh = Time.unscaledTime + 1f; app.Refresh(); }
     }
 
     // ==== Building blocks ====
