@@ -205,7 +205,7 @@ public sealed class ModsApp : PhoneApp
             if (m.NotLoaded)
                 Button(row, "Turn on", OnCol, 112f, 0f, () => { _message = Prefs.SetOffNextLaunch(m, false); ShowHome(); });
             else
-                Button(row, m.Melon == null && settingCount > 0 ? "Settings" : settingCount > 0 ? "Settings" : "Open", settingCount > 0 ? Brown : Grey, 112f, 0f, () => ShowMod(m));
+                Button(row, settingCount > 0 ? "Settings" : "Open", settingCount > 0 ? Brown : Grey, 112f, 0f, () => ShowMod(m));
         }
 
         if (_mods.Count == 0) Label(Row(60f), "No mods found.", right: 10f);
